@@ -17,6 +17,7 @@ namespace BuKuBlobConsoleApp1
         {
             String connectionString =
               "DefaultEndpointsProtocol=https;AccountName=examplestorageacct;AccountKey=<storage-account-key>;EndpointSuffix=core.windows.net";
+            connectionString = Environment.GetEnvironmentVariable("AZURE_STORAGE_CONNECTION_STRING") ?? connectionString;
             string libraryPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             libraryPath += @"\Packages\33737AltaDexPrivateLi.BuKu_by28eyqcvpcxg\BuKuUtilitiesApp\BukuUpload\log.txt";
 
@@ -25,22 +26,21 @@ namespace BuKuBlobConsoleApp1
 
             if (args.Length == 0)
             {
-                // There is no append flag here, so log.txt is overwritten whenever the program is
-                // called without arguments.
-                using (StreamWriter sw = new StreamWriter(libraryPath))
+                // Appends to log.txt, as every other write to it does.
+                using (StreamWriter sw = new StreamWriter(libraryPath, true))
                     sw.WriteLine($"{DateTime.Now.ToString()} => No Arguments received " + "\n");
                 return;
             }
         
 
-            // Several arguments are joined with a leading space, and splitting happens only on
-            // commas. For example, args "a#x" and "b#y" become " a#x b#y", which is a single item
-            // with name " a" and path "x b#y"'s first split part "x b".
+            // Several arguments are joined with single spaces, nothing before the first, and
+            // splitting happens only on commas. For example, args "a#x" and "y" become "a#x y",
+            // a single item with name "a" and path "x y".
             if (args.Length > 1)
             {
                 for (int i = 0; i < args.Length; i++)
                 {
-                    commands = commands + " " + args[i];
+                    commands = commands + (i > 0 ? " " : "") + args[i];
                 }
             }
             else
@@ -81,8 +81,7 @@ namespace BuKuBlobConsoleApp1
                         Thread th = new Thread(() => MyMethod(blobfolderPathAndFileName, localFilePath));
                         th.Start();
                         th.Join();
-                        // This stamps the time taken before the upload, not the time it finished.
-                        sw.WriteLine($"{uploadTime.ToString()}" + " " + "After Thread start " + " " + "\n");
+                        sw.WriteLine($"{DateTime.Now.ToString()}" + " " + "After Thread start " + " " + "\n");
                     }
             }
             catch (Exception ex)
