@@ -78,7 +78,7 @@ namespace BuKuBlobConsoleApp1
                         // The lambda captures the variables themselves, not their current values.
                         // Join finishes the upload before the next iteration reassigns them, so
                         // uploads run one at a time.
-                        Thread th = new Thread(() => MyMethod(blobfolderPathAndFileName, localFilePath));
+                        Thread th = new Thread(() => UploadBlob(blobfolderPathAndFileName, localFilePath));
                         th.Start();
                         th.Join();
                         sw.WriteLine($"{DateTime.Now.ToString()}" + " " + "After Thread start " + " " + "\n");
@@ -99,7 +99,7 @@ namespace BuKuBlobConsoleApp1
         /// This runs on its own thread. Its exceptions are caught and logged to upload.txt and not
         /// rethrown, so Main carries on with the next item either way.
         /// </summary>
-        private static void MyMethod(String blobfolderPathAndFileName, String localFilePath)
+        private static void UploadBlob(String blobfolderPathAndFileName, String localFilePath)
         {
             string libraryPath2 = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             libraryPath2 += @"\Packages\33737AltaDexPrivateLi.BuKu_by28eyqcvpcxg\BuKuUtilitiesApp\BukuUpload\upload.txt";
